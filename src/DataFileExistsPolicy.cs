@@ -28,8 +28,8 @@ namespace Sage.ApplicationServices.UI.Desktop
          string dataFolder = AppShellData(DATAFOLDER_KEY);
 
          // For example, folder C:\Data, name GL and type DAT give C:\Data\GL.DAT; the separator is
-         // a backslash.
-         string dataFile = string.Format("{0}\\{1}.{2}", dataFolder, fileName, fileType);
+         // the platform's own.
+         string dataFile = string.Format("{0}{1}{2}.{3}", dataFolder, Path.DirectorySeparatorChar, fileName, fileType);
          return File.Exists(dataFile);
       }
 
