@@ -93,14 +93,6 @@ namespace Sage.UI.AppShell
 
    public class ActiveTaskRegistryChangedArgs : EventArgs
    {
-      public ActiveTaskRegistryChangedArgs(string taskName, bool started)
-      {
-         TaskName = taskName;
-         Started = started;
-      }
-
-      public string TaskName { get; }
-      public bool Started { get; }
    }
 
    public delegate void ActiveTaskRegistryChangedHandler(object sender, ActiveTaskRegistryChangedArgs arguments);
@@ -122,7 +114,7 @@ namespace Sage.UI.AppShell
       public void TaskStarted(string taskName)
       {
          m_tasks.Add(taskName);
-         RegistryChanged?.Invoke(this, new ActiveTaskRegistryChangedArgs(taskName, true));
+         RegistryChanged?.Invoke(this, new ActiveTaskRegistryChangedArgs());
       }
 
       /// <summary>
@@ -132,7 +124,7 @@ namespace Sage.UI.AppShell
       {
          if (!m_tasks.Remove(taskName))
             return false;
-         RegistryChanged?.Invoke(this, new ActiveTaskRegistryChangedArgs(taskName, false));
+         RegistryChanged?.Invoke(this, new ActiveTaskRegistryChangedArgs());
          return true;
       }
    }
