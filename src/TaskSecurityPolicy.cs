@@ -82,12 +82,12 @@ namespace Sage.ApplicationServices.UI.Desktop
 
             // This is a pretty bad hack.  I used the type id "6000" to indicate that this is a report
             // and the type id "5000" to indicate that this is an inquiry.
-            if (FeatureID.StartsWith("6000,") && !FeatureID.EndsWith(".Report"))
+            if (FeatureID != null && FeatureID.StartsWith("6000,") && !FeatureID.EndsWith(".Report"))
             {
                 FeatureID += ".Report";
             }
 
-            if (FeatureID.StartsWith("5000,") && !FeatureID.EndsWith(".Inq"))
+            if (FeatureID != null && FeatureID.StartsWith("5000,") && !FeatureID.EndsWith(".Inq"))
             {
                 FeatureID += ".Inq";
             }
