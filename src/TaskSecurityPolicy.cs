@@ -44,9 +44,9 @@ namespace Sage.ApplicationServices.UI.Desktop
                 // used. Changing these attributes after the first call has no effect.
                 if (_securityManager == null)
                 {
-                    string progId = ((PolicyAttributeBase)AttributeList[m_progIDIdx]).Value;
-                    string assembly = ((PolicyAttributeBase)AttributeList[m_assemblyIdx]).Value;
-                    string type = ((PolicyAttributeBase)AttributeList[m_typeIdx]).Value;
+                    string progId = AttributeList[m_progIDIdx].Value;
+                    string assembly = AttributeList[m_assemblyIdx].Value;
+                    string type = AttributeList[m_typeIdx].Value;
 
                     if (progId != null && 0 < progId.Length)
                     {
@@ -77,8 +77,8 @@ namespace Sage.ApplicationServices.UI.Desktop
         {
             base.DoInitializeFromXml(appshell, xmlInfo);
 
-            this.Solution = ((PolicyAttributeBase)AttributeList[m_solutionIdx]).Value;
-            this.FeatureID = ((PolicyAttributeBase)AttributeList[m_featureIdx]).Value;
+            this.Solution = AttributeList[m_solutionIdx].Value;
+            this.FeatureID = AttributeList[m_featureIdx].Value;
 
             // This is a pretty bad hack.  I used the type id "6000" to indicate that this is a report
             // and the type id "5000" to indicate that this is an inquiry.
