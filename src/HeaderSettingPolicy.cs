@@ -67,8 +67,8 @@ namespace Sage.ApplicationServices.UI.Desktop
 
          // recalculate the policy once no tasks are running anymore
 
-         Sage.UI.AppShell.IActiveTaskRegistryProvider p = (Sage.UI.AppShell.IActiveTaskRegistryProvider)AppShell;
-         p.ActiveTaskRegistry.RegistryChanged +=new Sage.UI.AppShell.ActiveTaskRegistryChangedHandler(RegistryChanged);
+         Sage.UI.AppShell.IActiveTaskRegistryProvider provider = (Sage.UI.AppShell.IActiveTaskRegistryProvider)AppShell;
+         provider.ActiveTaskRegistry.RegistryChanged +=new Sage.UI.AppShell.ActiveTaskRegistryChangedHandler(RegistryChanged);
       }
 
       /// <summary>
